@@ -12,11 +12,11 @@ namespace Microsoft.SharePoint
 
     public enum SPAlertDeliveryChannels { Email, Sms }
 
-    public enum SPEventType { All, Add, Modify, Delete }
+    public enum SPEventType { All, Add, Modify }
 
     public enum SPAlertFrequency { Immediate, Daily, Weekly }
 
-    public enum SPAlertStatus { On, Off }
+    public enum SPAlertStatus { On }
 
     public class SPAlertCollection : IEnumerable<SPAlert>
     {
@@ -105,7 +105,7 @@ namespace Microsoft.SharePoint
 
         public SPListItem Item
         {
-            get { return List == null || alert.Attribute("ItemID") == null ? null : List.GetItemById(ItemID); }
+            get { return alert.Attribute("ItemID") == null ? null : List.GetItemById(ItemID); }
             set { alert.SetAttributeValue("ItemID", Farm.Text(value.Element, "ID")); }
         }
 

@@ -11,9 +11,9 @@ namespace Microsoft.SharePoint
 
     public enum SPAuditEventSource { SharePoint, ObjectModel }
 
-    public enum SPAuditItemType { Document, ListItem, List, Site }
+    public enum SPAuditItemType { Document, ListItem }
 
-    public enum SPAuditLocationType { Url, ClientLocation }
+    public enum SPAuditLocationType { Url }
 
     /// <summary>
     /// There are no identities here, so elevated code simply runs.
