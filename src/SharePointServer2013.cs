@@ -79,7 +79,7 @@ namespace BelveNex.Plugins.SharePoint.Server2013
         /// </summary>
         public void BackupSite(string siteURL, string backupFile)
         {
-            SPSecurity.CodeToRunElevated elevatedCode = new SPSecurity.CodeToRunElevated(delegate ()
+            SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
                 SPWebApplication webApplication = null;
 
@@ -92,7 +92,6 @@ namespace BelveNex.Plugins.SharePoint.Server2013
                 // overwritten.
                 sites.Backup(siteURL, backupFile, true);
             });
-            SPSecurity.RunWithElevatedPrivileges(elevatedCode);
         }
 
         /// <summary>
@@ -100,7 +99,7 @@ namespace BelveNex.Plugins.SharePoint.Server2013
         /// </summary>
         public void RestoreSite(string siteURL, string restoreURL, string backupFile, string contentDatabase, bool overwrite)
         {
-            SPSecurity.CodeToRunElevated elevatedCode = new SPSecurity.CodeToRunElevated(delegate ()
+            SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
                 SPWebApplication webApplication = null;
 
@@ -137,7 +136,6 @@ namespace BelveNex.Plugins.SharePoint.Server2013
                     throw new Exception("Content database does not exists.");
                 }
             });
-            SPSecurity.RunWithElevatedPrivileges(elevatedCode);
         }
 
         /// <summary>
@@ -204,7 +202,7 @@ namespace BelveNex.Plugins.SharePoint.Server2013
         /// </summary>
         public void CreateUserAlert(string siteURL, UserAlertConstruct userAlertConstruct)
         {
-            SPSecurity.CodeToRunElevated elevatedCode = new SPSecurity.CodeToRunElevated(delegate ()
+            SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
                 using (SPSite site = new SPSite(siteURL))
                 {
@@ -271,12 +269,11 @@ namespace BelveNex.Plugins.SharePoint.Server2013
                     }
                 }
             });
-            SPSecurity.RunWithElevatedPrivileges(elevatedCode);
         }
 
         public void DeleteUserAlert(string siteURL, string alertID, string userLogin, string userEmail)
         {
-            SPSecurity.CodeToRunElevated elevatedCode = new SPSecurity.CodeToRunElevated(delegate ()
+            SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
                 using (SPSite site = new SPSite(siteURL))
                 {
@@ -302,7 +299,6 @@ namespace BelveNex.Plugins.SharePoint.Server2013
                     }
                 }
             });
-            SPSecurity.RunWithElevatedPrivileges(elevatedCode);
         }
 
         /// <summary>
@@ -311,7 +307,7 @@ namespace BelveNex.Plugins.SharePoint.Server2013
         /// </summary>
         public void UpdateUserAlert(string siteURL, string alertID, UserAlertConstruct userAlertConstruct)
         {
-            SPSecurity.CodeToRunElevated elevatedCode = new SPSecurity.CodeToRunElevated(delegate ()
+            SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
                 using (SPSite site = new SPSite(siteURL))
                 {
@@ -369,7 +365,6 @@ namespace BelveNex.Plugins.SharePoint.Server2013
                     }
                 }
             });
-            SPSecurity.RunWithElevatedPrivileges(elevatedCode);
         }
     }
 }
