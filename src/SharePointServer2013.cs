@@ -44,8 +44,7 @@ namespace BelveNex.Plugins.SharePoint.Server2013
 
             using (var site = new SPSite(siteURL))
             {
-                var audit = site.Audit;
-                SPAuditEntryCollection auditEntries = audit.GetEntries();
+                SPAuditEntryCollection auditEntries = site.Audit.GetEntries();
                 // The collection is read inside the using block, because the entries are only
                 // usable while the SPSite is open.
                 foreach (SPAuditEntry auditEntry in auditEntries)
@@ -81,11 +80,9 @@ namespace BelveNex.Plugins.SharePoint.Server2013
         {
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                SPWebApplication webApplication = null;
-
                 // The web application is resolved from the URL itself, and that same URL is passed
                 // as the site collection to back up.
-                webApplication = SPWebApplication.Lookup(new Uri(siteURL));
+                SPWebApplication webApplication = SPWebApplication.Lookup(new Uri(siteURL));
 
                 SPSiteCollection sites = webApplication.Sites;
                 // The third argument is true, so an existing backup file at that path is
@@ -101,9 +98,7 @@ namespace BelveNex.Plugins.SharePoint.Server2013
         {
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                SPWebApplication webApplication = null;
-
-                webApplication = SPWebApplication.Lookup(new Uri(siteURL));
+                SPWebApplication webApplication = SPWebApplication.Lookup(new Uri(siteURL));
 
                 SPSiteCollection sites = webApplication.Sites;
                 SPContentDatabaseCollection databases = webApplication.ContentDatabases;
@@ -239,8 +234,7 @@ namespace BelveNex.Plugins.SharePoint.Server2013
                                 // Convert.ToInt32 throws on text that is not a number, and gives 0
                                 // for a null string.
                                 int itemId = Convert.ToInt32(userAlertConstruct.ItemID);
-                                SPListItem item = list.GetItemById(itemId);
-                                alert.Item = item;
+                                alert.Item = list.GetItemById(itemId);
                             }
 
                             // DeliveryChannel is required here: null throws. Any value other than
